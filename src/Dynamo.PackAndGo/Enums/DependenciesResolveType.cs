@@ -1,0 +1,9 @@
+namespace GenerativeDesign.Dynamo.PackAndGo.Enums
+{
+    public enum DependenciesResolveType
+    {
+        None,
+        Transient,
+        Permanent
+    }
+}

@@ -1,0 +1,7 @@
+namespace GenerativeDesign.Dynamo.PackAndGo.Studies
+{
+    public enum ExportStatus
+    {
+        Failed, Completed
+    }
+}
