@@ -1,0 +1,70 @@
+// Stand-in for the Dynamo host, not Dynamo: the view models of the model and its current workspace, without WPF.
+using System;
+using Dynamo.Engine;
+using Dynamo.Graph.Workspaces;
+using Dynamo.Models;
+using Dynamo.ViewModels;
+using Newtonsoft.Json;
+
+namespace Dynamo.ViewModels
+{
+    public class DynamoViewModel
+    {
+        private readonly DynamoModel model;
+
+        public DynamoViewModel(DynamoModel model)
+        {
+            this.model = model;
+        }
+
+        public EngineController EngineController => model.EngineController;
+
+        public WorkspaceViewModel CurrentSpaceViewModel => new WorkspaceViewModel(model.CurrentWorkspace);
+    }
+
+    public class WorkspaceViewModel
+    {
+        public WorkspaceViewModel(WorkspaceModel model)
+        {
+            Model = model;
+        }
+
+        public WorkspaceModel Model { get; }
+    }
+}
+
+namespace Dynamo.Wpf.ViewModels.Core.Converters
+{
+    /// <summary>
+    /// Writes the view of a workspace: the view of each node (Id, Name).
+    /// </summary>
+    public class WorkspaceViewWriteConverter : JsonConverter
+    {
+        public override bool CanRead => false;
+
+        public override bool CanConvert(Type objectType) => typeof(WorkspaceViewModel).IsAssignableFrom(objectType);
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            => throw new NotSupportedException();
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteStartObject();
+            writer.WritePropertyName("NodeViews");
+            writer.WriteStartArray();
+            foreach (var node in ((WorkspaceViewModel)value).Model.Nodes)
+            {
+                writer.WriteStartObject();
+                writer.WritePropertyName("Id");
+                writer.WriteValue(node.GUID.ToString("N"));
+                writer.WritePropertyName("Name");
+                writer.WriteValue(node.Name);
+                writer.WriteEndObject();
+            }
+            writer.WriteEndArray();
+            writer.WriteEndObject();
+        }
+    }
+
+    public class AnnotationViewModelConverter : NothingConverter { }
+}
