@@ -143,7 +143,7 @@ namespace GenerativeDesign.Dynamo.PackAndGo
         public static PackagePathInfo GetPackageInfoFromAssemblyOrCustomNodePath(string assemblyPath)
         {
             var pkgJsonPath = Path.Combine(
-                Path.GetFullPath(Path.Combine(assemblyPath, @"..\..\")),
+                Path.GetFullPath(Path.Combine(assemblyPath, "..", "..")),
                 "pkg.json");
 
             try
