@@ -2,11 +2,15 @@
 using System;
 using System.IO;
 using Dynamo.Models;
+using Dynamo.PackageManager;
 using GenerativeDesign.Dynamo.PackAndGo;
+using GenerativeDesign.Dynamo.PackAndGo.Enums;
+using GenerativeDesign.Dynamo.PackAndGo.Properties;
 
-if (args.Length < 3)
+if (args.Length < 3 || args[0] == "open" && args.Length < 4)
 {
     Console.WriteLine("usage: export <dynamo-user-folder> <script.dyn>");
+    Console.WriteLine("       open <dynamo-user-folder> <script.dyn> <None|Transient|Permanent>");
     return 1;
 }
 
@@ -24,6 +28,24 @@ switch (args[0])
         foreach (var file in dependencies?.GetFiles("*", SearchOption.AllDirectories) ?? Array.Empty<FileInfo>())
         {
             Console.WriteLine(Path.GetRelativePath(dependencies.FullName, file.FullName));
+        }
+        return 0;
+    case "open":
+        var choice = Enum.Parse<DependenciesResolveType>(args[3]);
+        manager.OnResolveDependencies = () =>
+        {
+            Console.WriteLine($"Asked how to resolve the missing dependencies: {choice}");
+            return choice;
+        };
+        manager.OnResolveDependenciesFail = () => Console.WriteLine(Resources.ResolveDependencies_UI_Failed_To_Install_Dependencies);
+        manager.CheckIfWorkspaceHasExistingDependenciesAndResolve(script);
+        foreach (var package in model.GetPackageManagerExtension().PackageLoader.LocalPackages)
+        {
+            Console.WriteLine($"package {package.Name} {package.VersionName}");
+        }
+        foreach (var customNode in model.CustomNodeManager.NodeInfos.Values)
+        {
+            Console.WriteLine($"custom node {customNode.Name}");
         }
         return 0;
     default:
