@@ -3,14 +3,17 @@ using System;
 using System.IO;
 using Dynamo.Models;
 using Dynamo.PackageManager;
+using Dynamo.ViewModels;
 using GenerativeDesign.Dynamo.PackAndGo;
 using GenerativeDesign.Dynamo.PackAndGo.Enums;
+using GenerativeDesign.Dynamo.PackAndGo.Extensions;
 using GenerativeDesign.Dynamo.PackAndGo.Properties;
 
 if (args.Length < 3 || args[0] == "open" && args.Length < 4)
 {
     Console.WriteLine("usage: export <dynamo-user-folder> <script.dyn>");
     Console.WriteLine("       open <dynamo-user-folder> <script.dyn> <None|Transient|Permanent>");
+    Console.WriteLine("       json <dynamo-user-folder> <script.dyn>");
     return 1;
 }
 
@@ -47,6 +50,10 @@ switch (args[0])
         {
             Console.WriteLine($"custom node {customNode.Name}");
         }
+        return 0;
+    case "json":
+        model.OpenFileFromPath(script);
+        Console.WriteLine(model.CurrentWorkspace.GetGraphJSON(new DynamoViewModel(model)));
         return 0;
     default:
         Console.WriteLine($"unknown command: {args[0]}");
