@@ -1,5 +1,4 @@
 // Stand-in for the Dynamo host, not Dynamo: the view models of the model and its current workspace, without WPF.
-using System;
 using Dynamo.Engine;
 using Dynamo.Graph.Workspaces;
 using Dynamo.Models;
@@ -38,15 +37,8 @@ namespace Dynamo.Wpf.ViewModels.Core.Converters
     /// <summary>
     /// Writes the view of a workspace: the view of each node (Id, Name).
     /// </summary>
-    public class WorkspaceViewWriteConverter : JsonConverter
+    public class WorkspaceViewWriteConverter : WriteConverter<WorkspaceViewModel>
     {
-        public override bool CanRead => false;
-
-        public override bool CanConvert(Type objectType) => typeof(WorkspaceViewModel).IsAssignableFrom(objectType);
-
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-            => throw new NotSupportedException();
-
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             writer.WriteStartObject();

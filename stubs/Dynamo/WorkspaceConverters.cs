@@ -25,6 +25,19 @@ namespace Dynamo.Graph.Workspaces
             => throw new NotSupportedException();
     }
 
+    /// <summary>
+    /// A converter that only writes objects of type T.
+    /// </summary>
+    public abstract class WriteConverter<T> : JsonConverter
+    {
+        public override bool CanRead => false;
+
+        public override bool CanConvert(Type objectType) => typeof(T).IsAssignableFrom(objectType);
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            => throw new NotSupportedException();
+    }
+
     public class ConnectorConverter : NothingConverter
     {
         public ConnectorConverter(ILogger logger) { }
@@ -42,7 +55,7 @@ namespace Dynamo.Graph.Workspaces
     /// <summary>
     /// Writes a workspace: Uuid, Name, Nodes, Inputs, Outputs (the nodes set as output, with their value) and NodeLibraryDependencies.
     /// </summary>
-    public class WorkspaceWriteConverter : JsonConverter
+    public class WorkspaceWriteConverter : WriteConverter<WorkspaceModel>
     {
         private readonly EngineController engineController;
 
@@ -50,13 +63,6 @@ namespace Dynamo.Graph.Workspaces
         {
             this.engineController = engineController;
         }
-
-        public override bool CanRead => false;
-
-        public override bool CanConvert(Type objectType) => typeof(WorkspaceModel).IsAssignableFrom(objectType);
-
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-            => throw new NotSupportedException();
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
@@ -94,16 +100,9 @@ namespace Dynamo.Graph.Workspaces
         }
     }
 
-    public class NodeLibraryDependencyConverter : JsonConverter
+    public class NodeLibraryDependencyConverter : WriteConverter<PackageDependencyInfo>
     {
         public NodeLibraryDependencyConverter(ILogger logger) { }
-
-        public override bool CanRead => false;
-
-        public override bool CanConvert(Type objectType) => typeof(PackageDependencyInfo).IsAssignableFrom(objectType);
-
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-            => throw new NotSupportedException();
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
