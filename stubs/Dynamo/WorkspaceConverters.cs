@@ -57,12 +57,7 @@ namespace Dynamo.Graph.Workspaces
     /// </summary>
     public class WorkspaceWriteConverter : WriteConverter<WorkspaceModel>
     {
-        private readonly EngineController engineController;
-
-        public WorkspaceWriteConverter(EngineController engineController)
-        {
-            this.engineController = engineController;
-        }
+        public WorkspaceWriteConverter(EngineController engineController) { }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
