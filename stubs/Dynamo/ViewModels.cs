@@ -1,4 +1,5 @@
 // Stand-in for the Dynamo host, not Dynamo: the view models of the model and its current workspace, without WPF.
+using System.Linq;
 using Dynamo.Engine;
 using Dynamo.Graph.Workspaces;
 using Dynamo.Models;
@@ -41,20 +42,8 @@ namespace Dynamo.Wpf.ViewModels.Core.Converters
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            writer.WriteStartObject();
-            writer.WritePropertyName("NodeViews");
-            writer.WriteStartArray();
-            foreach (var node in ((WorkspaceViewModel)value).Model.Nodes)
-            {
-                writer.WriteStartObject();
-                writer.WritePropertyName("Id");
-                writer.WriteValue(node.GUID.ToString("N"));
-                writer.WritePropertyName("Name");
-                writer.WriteValue(node.Name);
-                writer.WriteEndObject();
-            }
-            writer.WriteEndArray();
-            writer.WriteEndObject();
+            var nodeViews = ((WorkspaceViewModel)value).Model.Nodes.Select(node => new { Id = node.GUID.ToString("N"), node.Name });
+            serializer.Serialize(writer, new { NodeViews = nodeViews.ToList() });
         }
     }
 

@@ -73,22 +73,11 @@ namespace Dynamo.Graph.Workspaces
             writer.WriteStartArray();
             writer.WriteEndArray();
             writer.WritePropertyName("Outputs");
-            writer.WriteStartArray();
-            foreach (var node in workspace.Nodes.Where(node => node.IsSetAsOutput))
+            serializer.Serialize(writer, workspace.Nodes.Where(node => node.IsSetAsOutput).Select(node =>
             {
                 var nodeValue = (node as Filename)?.Value;
-                writer.WriteStartObject();
-                writer.WritePropertyName("Id");
-                writer.WriteValue(node.GUID.ToString("N"));
-                writer.WritePropertyName("Name");
-                writer.WriteValue(node.Name);
-                writer.WritePropertyName("Type");
-                writer.WriteValue(nodeValue is null ? "unknown" : "string");
-                writer.WritePropertyName("InitialValue");
-                writer.WriteValue(nodeValue ?? "");
-                writer.WriteEndObject();
-            }
-            writer.WriteEndArray();
+                return new { Id = node.GUID.ToString("N"), node.Name, Type = nodeValue is null ? "unknown" : "string", InitialValue = nodeValue ?? "" };
+            }).ToList());
             writer.WritePropertyName("NodeLibraryDependencies");
             serializer.Serialize(writer, workspace.NodeLibraryDependencies?.ToList());
             writer.WriteEndObject();
@@ -102,14 +91,7 @@ namespace Dynamo.Graph.Workspaces
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             var dependency = (PackageDependencyInfo)value;
-            writer.WriteStartObject();
-            writer.WritePropertyName("Name");
-            writer.WriteValue(dependency.Name);
-            writer.WritePropertyName("Version");
-            writer.WriteValue(dependency.Version.ToString());
-            writer.WritePropertyName("ReferenceType");
-            writer.WriteValue("Package");
-            writer.WriteEndObject();
+            serializer.Serialize(writer, new { dependency.Name, Version = dependency.Version.ToString(), ReferenceType = "Package" });
         }
     }
 

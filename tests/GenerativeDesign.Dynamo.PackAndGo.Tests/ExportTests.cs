@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CoreNodeModels.Input;
+using Dynamo.Models;
 using GenerativeDesign.Dynamo.PackAndGo.Extensions;
 using GenerativeDesign.Dynamo.PackAndGo.Models;
 using GenerativeDesign.Dynamo.PackAndGo.Studies;
@@ -12,11 +13,11 @@ namespace GenerativeDesign.Dynamo.PackAndGo.Tests
 {
     public class ExportTests
     {
-        private static StudyExportResult Export(DynamoFolder folder, string script)
+        private static (StudyExportResult result, DynamoModel model) Export(DynamoFolder folder, string script)
         {
             var (model, manager) = folder.Start();
             model.OpenFileFromPath(script);
-            return manager.Export(model.CurrentWorkspace, true);
+            return (manager.Export(model.CurrentWorkspace, true), model);
         }
 
         [Fact]
@@ -30,9 +31,7 @@ namespace GenerativeDesign.Dynamo.PackAndGo.Tests
             Write(points, "x,y");
             var script = folder.Script("site", new[] { Function(box), Function(outer), Filename(points) });
 
-            var (model, manager) = folder.Start();
-            model.OpenFileFromPath(script);
-            var result = manager.Export(model.CurrentWorkspace, true);
+            var (result, model) = Export(folder, script);
 
             Assert.Equal(ExportStatus.Completed, result.Status);
             var packed = Path.Combine(folder.Work, "site.Dependencies");
@@ -53,7 +52,7 @@ namespace GenerativeDesign.Dynamo.PackAndGo.Tests
             Export(folder, folder.Script("site", new[] { Function(box), Function(mesh), Function(local) }));
 
             folder.Package("Geometry", "2.0.0");
-            var result = Export(folder, folder.Script("site", new[] { Function(box) }));
+            var (result, _) = Export(folder, folder.Script("site", new[] { Function(box) }));
 
             Assert.Equal(ExportStatus.Completed, result.Status);
             var packed = Path.Combine(folder.Work, "site.Dependencies");
@@ -68,7 +67,7 @@ namespace GenerativeDesign.Dynamo.PackAndGo.Tests
             var ironPython = folder.Package("DynamoIronPython2.7", "2.5.0");
             Write(Path.Combine(ironPython, "bin", "DSIronPython.dll"), "");
 
-            var result = Export(folder, folder.Script("python", Array.Empty<object>(), "DynamoIronPython2.7@2.5.0"));
+            var (result, _) = Export(folder, folder.Script("python", Array.Empty<object>(), "DynamoIronPython2.7@2.5.0"));
 
             Assert.Equal(ExportStatus.Completed, result.Status);
             Assert.Contains("packages/DynamoIronPython2.7/bin/DSIronPython.dll", Files(Path.Combine(folder.Work, "python.Dependencies")));
@@ -85,7 +84,7 @@ namespace GenerativeDesign.Dynamo.PackAndGo.Tests
             var packed = Path.Combine(folder.Work, "site.Dependencies");
             var before = Files(packed);
 
-            var result = Export(folder, folder.Script("site", new[] { Filename(Path.Combine(folder.Work, "missing.csv")) }));
+            var (result, _) = Export(folder, folder.Script("site", new[] { Filename(Path.Combine(folder.Work, "missing.csv")) }));
 
             Assert.Equal(ExportStatus.Failed, result.Status);
             Assert.Contains("missing.csv", result.Message);
