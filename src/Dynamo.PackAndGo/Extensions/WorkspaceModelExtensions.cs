@@ -73,13 +73,13 @@ namespace GenerativeDesign.Dynamo.PackAndGo.Extensions
             workSpaceSerializedObject.Add("View", graphCanvasSerializedObject);
 
             // Get the ids of frozen nodes, so we can erase the content of their outputs.
-            HashSet<string> frozenNodesNotes = new HashSet<string>(
+            HashSet<string> frozenNodeIds = new HashSet<string>(
                 graph.Nodes.Where(x => x.IsFrozen).Select(x => x.GUID.ToString().Replace("-", string.Empty)));
 
             foreach (var outputBlock in workSpaceSerializedObject.GetValue("Outputs"))
             {
                 string id = outputBlock["Id"].ToString();
-                if (frozenNodesNotes.Contains(id))
+                if (frozenNodeIds.Contains(id))
                 {
                     outputBlock["Type"] = "unknown";
                     outputBlock["InitialValue"] = "";
