@@ -119,7 +119,7 @@ namespace GenerativeDesign.Dynamo.PackAndGo
                 {
                     if (HomeWorkspace is HomeWorkspaceModel hws)
                     {
-                        var ironPythonAssemblyLocation = hws.EngineController.LibraryServices.ImportedLibraries.FirstOrDefault(s => s.Contains("DynamoIronPython2.7"));
+                        var ironPythonAssemblyLocation = hws.EngineController.LibraryServices.ImportedLibraries.FirstOrDefault(s => s.Contains(IronPythonPackageName));
                         if (!string.IsNullOrEmpty(ironPythonAssemblyLocation))
                         {
                             MapPackageNameToInfo(ironPythonAssemblyLocation);
